@@ -1,4 +1,7 @@
 using Blazor.Components;
+using Blazor.Components.Finance.BusinessLicenseTaxCalculator;
+using Blazor.Components.Finance.FeesRates;
+using Blazor.Components.RentControl;
 
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
@@ -20,37 +23,41 @@ namespace Blazor.Components
             var builder = WebAssemblyHostBuilder.CreateDefault(args);
 
             builder.RootComponents.RegisterCustomElement<CkanKpi>("ckan-kpi");
+            builder.RootComponents.RegisterCustomElement<MainComponent>("business-license-tax-calculator");
+            builder.RootComponents.RegisterCustomElement<FeesRatesComponent>("fees-rates");
+            builder.RootComponents.RegisterCustomElement<MaximumAllowableRentsComponent>("maximum-allowable-rents");
+            builder.RootComponents.RegisterCustomElement<UrbanRunoffMitigationLocations>("urban-runoff-mitigation-locations");
             builder.Services.AddScoped(_ => new HttpClient()
             { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 
             builder.Services.AddHttpClient("ArcGISAuth", client =>
             {
-                client.BaseAddress = new Uri("https://www.arcgis.com/sharing/rest/oauth2/token");
+                client.BaseAddress = new Uri(builder.Configuration["ArcGISAuth"]!);
             });
 
             builder.Services.AddHttpClient("ArcGIS", client =>
             {
-                client.BaseAddress = new Uri("https://services1.arcgis.com/");
+                client.BaseAddress = new Uri(builder.Configuration["ArcGIS"]!);
             });
 
             builder.Services.AddHttpClient("ArcGISPortal", client =>
             {
-                client.BaseAddress = new Uri("https://gis.city.example/");
+                client.BaseAddress = new Uri(builder.Configuration["ArcGISPortal"]!);
             });
 
             builder.Services.AddHttpClient("DatastoreSearch", client =>
             {
-                client.BaseAddress = new Uri("https://data.city.example/api/3/action/datastore_search");
+                client.BaseAddress = new Uri(builder.Configuration["DatastoreSearch"]!);
             });
 
             builder.Services.AddHttpClient("PackageSearch", client =>
             {
-                client.BaseAddress = new Uri("https://data.city.example/api/3/action/package_search");
+                client.BaseAddress = new Uri(builder.Configuration["PackageSearch"]!);
             });
 
             builder.Services.AddHttpClient("DatastoreSearchSQL", client =>
             {
-                client.BaseAddress = new Uri("https://data.city.example/api/3/action/datastore_search_sql");
+                client.BaseAddress = new Uri(builder.Configuration["DatastoreSearchSQL"]!);
             });
 
 
