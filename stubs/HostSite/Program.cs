@@ -1,9 +1,16 @@
-// Stand-in for the city's website, which embeds the app's custom elements: it serves the app and its page.
+// Stand-in for the city's website, which embeds the app's custom elements: it serves the app and its page,
+// and stands in for the site's token endpoint and the ArcGIS feature service.
 var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 
 app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();
+
+// The city site gets a token for its ArcGIS account; this stand-in issues one that its ArcGIS stand-in accepts.
+string token = Guid.NewGuid().ToString("N");
+app.MapGet("/api/urban-runoff-token", () => token);
+ArcGis.Map(app, token);
+
 app.MapFallbackToFile("index.html");
 
 app.Run();
