@@ -1,5 +1,5 @@
 // Stand-in for the city's website, which embeds the app's custom elements: it serves the app and its page,
-// and stands in for the site's token endpoint and the ArcGIS feature service.
+// and stands in for the site's token endpoint, its CKAN data portal and the ArcGIS feature service.
 var builder = WebApplication.CreateBuilder(args);
 var app = builder.Build();
 
@@ -10,6 +10,7 @@ app.UseStaticFiles();
 string token = Guid.NewGuid().ToString("N");
 app.MapGet("/api/urban-runoff-token", () => token);
 ArcGis.Map(app, token);
+Ckan.Map(app);
 
 app.MapFallbackToFile("index.html");
 

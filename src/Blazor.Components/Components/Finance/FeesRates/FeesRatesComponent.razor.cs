@@ -104,7 +104,7 @@ public class FeesRatesComponent : ComponentBase
             }
         }
 
-        url = $"?sql=SELECT * from \"{CKANResourceId}\" where {keywordsStatement.ToString()}" +
+        url = $"?sql={Uri.EscapeDataString($"SELECT * from \"{CKANResourceId}\" where {keywordsStatement.ToString()}")}" +
             "&fields=department,category,activity";
         var searchResult = await ClientDatastoreSearchSql.GetAsync(url);
         if (searchResult.IsSuccessStatusCode)
