@@ -50,6 +50,11 @@ namespace Blazor.Components
                 client.BaseAddress = new Uri(builder.Configuration["DatastoreSearch"]!);
             });
 
+            builder.Services.AddHttpClient("ResourceShow", client =>
+            {
+                client.BaseAddress = new Uri(builder.Configuration["ResourceShow"]!);
+            });
+
             builder.Services.AddHttpClient("PackageSearch", client =>
             {
                 client.BaseAddress = new Uri(builder.Configuration["PackageSearch"]!);

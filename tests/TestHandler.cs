@@ -4,7 +4,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Blazor.Components.Tests;
 
 /// <summary>
-/// Serves the components' HTTP clients in tests: answers each request with the body that the test's function gives
+/// Serves the components' HTTP clients in tests: answers each request with the JSON body that the test's function gives
 /// (404 where it gives none), and keeps the requests.
 /// </summary>
 public class TestHandler(Func<HttpRequestMessage, string?> answer) : HttpMessageHandler
@@ -17,7 +17,7 @@ public class TestHandler(Func<HttpRequestMessage, string?> answer) : HttpMessage
         string? body = answer(request);
         return Task.FromResult(body == null
             ? new HttpResponseMessage(HttpStatusCode.NotFound)
-            : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(body) });
+            : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(body, System.Text.Encoding.UTF8, "application/json") });
     }
 }
 

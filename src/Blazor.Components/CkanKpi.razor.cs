@@ -14,6 +14,9 @@ namespace Blazor.Components
 {
     public class CkanKpi : ComponentBase
     {
+        [Inject]
+        private IHttpClientFactory ClientFactory { get; set; }
+
         [Parameter]
         public string Path { get; set; }
 
@@ -371,10 +374,10 @@ namespace Blazor.Components
 
         public async Task<JObject> CkanResource(string resourceId)
         {
-            using (var httpClient = new HttpClient())
+            using (var httpClient = ClientFactory.CreateClient("ResourceShow"))
             {
                 JObject result = null;
-                string ckanSearchResourceUri = string.Format(new System.Globalization.CultureInfo("en-US"), "https://data.city.example/api/3/action/resource_show?id={0}", resourceId);
+                string ckanSearchResourceUri = string.Format(new System.Globalization.CultureInfo("en-US"), "?id={0}", resourceId);
                 HttpResponseMessage response = await httpClient.GetAsync(ckanSearchResourceUri);
                 if (response.IsSuccessStatusCode)
                 {
@@ -388,11 +391,10 @@ namespace Blazor.Components
 
         public async Task<IDictionary<DateTime, decimal?>> MeasuresNumericAsync()
         {
-            HttpClientHandler clientHandler = new HttpClientHandler();
-            using (var httpClient = new HttpClient(clientHandler))
+            using (var httpClient = ClientFactory.CreateClient("DatastoreSearch"))
             {
                 var ckanSearchUri = string.Format(new System.Globalization.CultureInfo("en-US"),
-                    "https://data.city.example/api/3/action/datastore_search?resource_id={0}&fields={1}&sort={2}",
+                    "?resource_id={0}&fields={1}&sort={2}",
                     ResourceId, string.Join(",", new string[] { System.Uri.EscapeDataString(DateFieldName), System.Uri.EscapeDataString(MeasureFieldName) }), System.Uri.EscapeDataString(DateFieldName));
                 JArray records = null;
                 HttpResponseMessage response = await httpClient.GetAsync(ckanSearchUri);

@@ -6,7 +6,7 @@ using Microsoft.Data.Sqlite;
 static class Ckan
 {
     /// <summary>
-    /// Maps datastore_search, datastore_search_sql and package_search.
+    /// Maps datastore_search, datastore_search_sql, package_search and resource_show.
     /// </summary>
     public static void Map(WebApplication app)
     {
@@ -21,7 +21,7 @@ static class Ckan
             string file = Path.Combine(datastore, id + ".json");
             if (!File.Exists(file))
             {
-                return Results.NotFound(new JsonObject { ["success"] = false, ["error"] = new JsonObject { ["message"] = "Not found: Resource was not found." } });
+                return NotFound();
             }
 
             using var connection = Records.Open("_id", [(id, file)]);
@@ -73,9 +73,17 @@ static class Ckan
             var results = Packages().Where(package => fq == null || fq == "id:" + package!["id"]).Select(package => package!.DeepClone()).ToArray();
             return Success(new JsonObject { ["count"] = results.Length, ["results"] = new JsonArray(results) });
         });
+
+        app.MapGet("/api/3/action/resource_show", (string id) =>
+        {
+            var resource = Packages().SelectMany(package => package!["resources"]!.AsArray()).FirstOrDefault(resource => (string?)resource!["id"] == id);
+            return resource == null ? NotFound() : Success(resource.DeepClone());
+        });
     }
 
     private static IResult Success(JsonNode result) => Results.Json(new JsonObject { ["success"] = true, ["result"] = result });
+
+    private static IResult NotFound() => Results.NotFound(new JsonObject { ["success"] = false, ["error"] = new JsonObject { ["message"] = "Not found: Resource was not found." } });
 
     private static string Parameter(SqliteCommand command, object value)
     {
