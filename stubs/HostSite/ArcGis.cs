@@ -18,8 +18,7 @@ static class ArcGis
                 return Results.Json(new JsonObject { ["error"] = new JsonObject { ["code"] = 498, ["message"] = "Invalid token.", ["details"] = new JsonArray() } });
             }
 
-            string outFields = request.Query["outFields"].ToString();
-            string fields = outFields is "" or "*" ? "*" : string.Join(", ", outFields.Split(',').Select(Records.Quote));
+            string fields = Records.Fields(request.Query["outFields"].ToString());
             using var connection = Records.Open("OBJECTID", [("features", file)]);
             using var command = connection.CreateCommand();
             command.CommandText = $"SELECT {fields} FROM features WHERE {request.Query["where"]}";

@@ -45,7 +45,7 @@ static class Ckan
                 }
             }
 
-            string fields = string.IsNullOrEmpty(query["fields"]) ? "*" : string.Join(", ", query["fields"].ToString().Split(',').Select(Records.Quote));
+            string fields = Records.Fields(query["fields"].ToString());
             string select = $"SELECT {(query["distinct"] == "true" ? "DISTINCT " : "")}{fields} FROM {Records.Quote(id)}"
                 + (conditions.Count > 0 ? " WHERE " + string.Join(" AND ", conditions) : "");
             string sort = query["sort"].ToString();

@@ -71,6 +71,11 @@ static class Records
     }
 
     /// <summary>
+    /// The columns of a SELECT for a comma list of fields: all of them where it is empty or "*".
+    /// </summary>
+    public static string Fields(string list) => list is "" or "*" ? "*" : string.Join(", ", list.Split(',').Select(Quote));
+
+    /// <summary>
     /// Quotes a name for SQL.
     /// </summary>
     public static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
