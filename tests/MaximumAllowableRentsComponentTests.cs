@@ -54,10 +54,9 @@ public class MaximumAllowableRentsComponentTests : BunitContext
     }
 
     [Fact]
-    public void ASearchListsTheUnitsOfBothParcelSourcesInOrder()
+    public void ASearchOfTheStreetAsShownListsTheUnitsOfBothParcelSourcesInOrder()
     {
         cut.Find("input[type=text]").Change("123");
-        cut.Find("select").Change("Example Blvd");
         cut.Find("input[type=submit]").Click();
 
         cut.WaitForAssertion(() => Assert.Equal(

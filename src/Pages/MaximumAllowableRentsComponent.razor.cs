@@ -35,6 +35,7 @@ namespace Blazor.Components.RentControl
             ClientPackageSearch = ClientFactory.CreateClient("PackageSearch");
             LatestUpdate = await GetLatestUpdateAsync();
             StreetNames = await GetStreetNamesAsync();
+            StreetName = StreetNames.FirstOrDefault();
         }
 
         private static string GetAddressName(string? address)
