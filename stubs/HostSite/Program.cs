@@ -12,6 +12,9 @@ app.MapGet("/api/urban-runoff-token", () => token);
 ArcGis.Map(app, token);
 Ckan.Map(app);
 
+// The fee schedule link shows an icon of the city site's theme; this stand-in serves a blank placeholder.
+app.MapGet("/City.Theme/Icons/pdf (White).png", () => Results.File(Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII="), "image/png"));
+
 app.MapFallbackToFile("index.html");
 
 app.Run();
