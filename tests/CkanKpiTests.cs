@@ -9,7 +9,7 @@ public class CkanKpiTests : BunitContext
 {
     // Monthly sums 5000, 15000, 10000, 20000, 45000 (rising); monthly counts 3, 2, 1, 1, 2 (falling); yearly sums 20000, 75000;
     // the last two values are empty, and April has no other.
-    private string records = """
+    private string? records = """
         [{"d":"2025-11-03T00:00:00","m":1000},{"d":"2025-11-12T00:00:00","m":2000},{"d":"2025-11-20T00:00:00","m":2000},
         {"d":"2025-12-05T00:00:00","m":7000},{"d":"2025-12-19T00:00:00","m":8000},{"d":"2026-01-09T00:00:00","m":10000},
         {"d":"2026-02-13T00:00:00","m":20000},{"d":"2026-03-02T00:00:00","m":30000},{"d":"2026-03-16T00:00:00","m":15000},
@@ -23,7 +23,7 @@ public class CkanKpiTests : BunitContext
         CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("en-US");
         handler = new(request => request.RequestUri!.Host == "resourceshow.test"
             ? """{"success":true,"result":{"id":"kpi","name":"Building Permits Issued"}}"""
-            : """{"success":true,"result":{"records":""" + records + "}}");
+            : records == null ? null : """{"success":true,"result":{"records":""" + records + "}}");
         Services.AddTestClients(handler, "DatastoreSearch", "ResourceShow");
     }
 
@@ -111,6 +111,20 @@ public class CkanKpiTests : BunitContext
 
         Assert.Equal(shown, Number(cut));
         Assert.StartsWith(start, cut.Find("div.card-dates").TextContent);
+    }
+
+    [Theory]
+    [InlineData(null)]
+    [InlineData("""[{"d":null,"m":5}]""")]
+    public void WithoutDatedRecordsShowsTheCardWithoutANumber(string? answer)
+    {
+        records = answer;
+
+        var cut = Card("Target", "Above");
+
+        Assert.Equal("", Number(cut));
+        Assert.Contains("no-track", cut.Find(".card").ClassList);
+        Assert.Empty(cut.FindAll(".card-bar"));
     }
 
     [Fact]

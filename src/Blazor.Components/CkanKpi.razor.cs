@@ -243,6 +243,10 @@ namespace Blazor.Components
 
             cardClass = "no-track";
             OnTrack = null;
+            if (measures == null || measures.Count == 0)
+            {
+                return;
+            }
 
             LastDateStart = measures.Max(item => item.Key);
             LastDateEnd = Grouping switch
@@ -403,7 +407,7 @@ namespace Blazor.Components
                     dynamic data = await response.Content.ReadAsAsync<object>();
                     records = data.result.records.ToObject<JArray>() as JArray;
                 }
-                if (records.Count > 0)
+                if (records?.Count > 0)
                 {
                     IQueryable<MeasureNumericFields> query = records.Where(item => ((DateTime?)item[DateFieldName]).HasValue)
                                                                     .Select(item => new MeasureNumericFields
