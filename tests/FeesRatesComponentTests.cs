@@ -21,8 +21,8 @@ public class FeesRatesComponentTests : BunitContext
 
     private const string FeeRecords = """
         {"success":true,"result":{"records":[
-        {"_id":1,"department":"Planning","division":"Current Planning","category":"Permits","activity":"Signs","keywords":"sign permit","fee_name_description":"Sign Permit","fee":"120","unit":"per sign","notes":""},
-        {"_id":2,"department":"Planning","division":"Long Range","category":"Appeals","activity":"Hearings","keywords":"appeal fee","fee_name_description":"Appeal","fee":"300.5","deposit":"0.125","unit":"per appeal","notes":"<a href=\"https://www.city.example/appeals\">Appeals</a>"}]}}
+        {"_id":1,"department":"Planning","division":"Current Planning","category":"Permits","activity":"Signs","keywords":"sign permit","fee_name_description":"Sign Permit","fee":"120","unit":"per sign, \"A\" frame","notes":""},
+        {"_id":2,"department":"Planning","division":"Long Range","category":"Appeals #1","activity":"Hearings","keywords":"appeal fee","fee_name_description":"Appeal","fee":"300.5","deposit":"0.125","unit":"per appeal","notes":"<a href=\"https://www.city.example/appeals\">Appeals</a>"}]}}
         """;
 
     private readonly TestHandler handler;
@@ -78,7 +78,23 @@ public class FeesRatesComponentTests : BunitContext
         var sql = handler.Requests.Where(request => request.RequestUri!.Host == "datastoresearchsql.test").Select(request => HttpUtility.ParseQueryString(request.RequestUri!.Query)["sql"]).Distinct();
         Assert.Equal(["""SELECT * from "23515f81-c6e3-4f71-9447-ab570d95d0b6" where LOWER("keywords") LIKE LOWER('%fee%') OR LOWER("keywords") LIKE LOWER('%permit%')"""], sql);
         Assert.Equal(["Planning"], Options("selectDepartment"));
-        Assert.Equal(["Appeals", "Permits"], Options("selectCategory"));
+        Assert.Equal(["Appeals #1", "Permits"], Options("selectCategory"));
+    }
+
+    [Fact]
+    public void SearchingAgainAfterAKeywordSearchSendsTheKeywordAndTheCurrentFilterOnceAndIntact()
+    {
+        cut.Find("#inputKeywords").Change("fee & permit");
+        cut.WaitForAssertion(() => Assert.Equal(2, Fees().Length));
+
+        cut.Find("#selectCategory").Change("Appeals #1");
+        cut.Find("#searchButton").Click();
+        cut.Find("#searchButton").Click();
+
+        var queries = handler.Requests.Select(request => HttpUtility.ParseQueryString(request.RequestUri!.Query)).ToList();
+        Assert.Equal("""{"category":"Appeals #1"}""", queries.Single(query => query["fields"] == "activity")["filters"]);
+        Assert.Equal("""{"category":"Appeals #1"}""", queries.Last(query => query["sql"] != null)["filters"]);
+        Assert.Equal(("fee & permit", """{"category":"Appeals #1"}"""), (queries.Last()["q"], queries.Last()["filters"]));
     }
 
     [Fact]
@@ -108,8 +124,8 @@ public class FeesRatesComponentTests : BunitContext
         Assert.StartsWith("data:text/csv;base64,", href);
         Assert.Equal(
             " Department, Division, Category, Fee Name, Fee, Fee Other, Unit, Notes\r\n" +
-            "Planning,Long Range,Appeals,Appeal,$300.50,,per appeal,https://www.city.example/appeals\r\n" +
-            "Planning,Current Planning,Permits,Sign Permit,$120.00,,per sign,\r\n",
+            "Planning,Long Range,Appeals #1,Appeal,$300.50,,per appeal,https://www.city.example/appeals\r\n" +
+            "Planning,Current Planning,Permits,Sign Permit,$120.00,,\"per sign, \"\"A\"\" frame\",\r\n",
             Encoding.UTF8.GetString(Convert.FromBase64String(href["data:text/csv;base64,".Length..])));
     }
 

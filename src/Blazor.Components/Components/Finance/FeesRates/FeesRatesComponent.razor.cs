@@ -52,7 +52,7 @@ public class FeesRatesComponent : ComponentBase
         {
             searchParams.department = SelectedDepartment;
         }
-        var searchResult = await ClientDatastoreSearch.GetAsync($"?resource_id={CKANResourceId}&fields=activity&distinct=true&filters={JsonSerializer.Serialize(searchParams)}");
+        var searchResult = await ClientDatastoreSearch.GetAsync($"?resource_id={CKANResourceId}&fields=activity&distinct=true&filters={Uri.EscapeDataString(JsonSerializer.Serialize(searchParams))}");
         if (searchResult.IsSuccessStatusCode)
         {
             var searchContent = await searchResult.Content.ReadFromJsonAsync<QueryContent>();
@@ -74,7 +74,7 @@ public class FeesRatesComponent : ComponentBase
             searchParams.department = SelectedDepartment;
         }
         var searchResult = await 
-            ClientDatastoreSearch.GetAsync($"?resource_id={CKANResourceId}&fields=category,activity&distinct=true&filters={JsonSerializer.Serialize(searchParams)}");
+            ClientDatastoreSearch.GetAsync($"?resource_id={CKANResourceId}&fields=category,activity&distinct=true&filters={Uri.EscapeDataString(JsonSerializer.Serialize(searchParams))}");
         if (searchResult.IsSuccessStatusCode)
         {
             var searchContent = await searchResult.Content.ReadFromJsonAsync<QueryContent>();
@@ -168,7 +168,7 @@ public class FeesRatesComponent : ComponentBase
             string searchString = "?resource_id=" + CKANResourceId + "&limit=2000";
             if (!string.IsNullOrWhiteSpace(Keywords))
             {
-                searchString += "&q=" + Keywords;
+                searchString += "&q=" + Uri.EscapeDataString(Keywords);
             }
             if (!string.IsNullOrEmpty(SelectedActivity) || !string.IsNullOrEmpty(SelectedCategory) || !string.IsNullOrEmpty(SelectedDepartment))
             {
@@ -185,7 +185,7 @@ public class FeesRatesComponent : ComponentBase
                 {
                     searchParams.department = SelectedDepartment;
                 }
-                searchString += $"&filters={JsonSerializer.Serialize(searchParams)}";
+                searchString += $"&filters={Uri.EscapeDataString(JsonSerializer.Serialize(searchParams))}";
             }
             var searchResult = await ClientDatastoreSearch.GetAsync(searchString);
             if (searchResult.IsSuccessStatusCode)
@@ -216,6 +216,7 @@ public class FeesRatesComponent : ComponentBase
         SelectedFeeRate = null;
         if (!string.IsNullOrWhiteSpace(Keywords))
         {
+            string filters = string.Empty;
             if (!string.IsNullOrEmpty(SelectedActivity) || !string.IsNullOrEmpty(SelectedCategory) || !string.IsNullOrEmpty(SelectedDepartment))
             {
                 dynamic searchParams = new ExpandoObject();
@@ -231,9 +232,9 @@ public class FeesRatesComponent : ComponentBase
                 {
                     searchParams.department = SelectedDepartment;
                 }
-                url += $"&filters={JsonSerializer.Serialize(searchParams)}";
+                filters = $"&filters={Uri.EscapeDataString(JsonSerializer.Serialize(searchParams))}";
             }
-            var searchResult = await ClientDatastoreSearchSql.GetAsync(url);
+            var searchResult = await ClientDatastoreSearchSql.GetAsync(url + filters);
             if (searchResult.IsSuccessStatusCode)
             {
                 try
@@ -369,7 +370,7 @@ public class FeesRatesComponent : ComponentBase
             fields.Add(item.Unit);
             fields.Add(notes);
 
-            sb.Append(String.Join(',',fields.ToArray()));
+            sb.Append(String.Join(',',fields.Select(field => field != null && field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0 ? $"\"{field.Replace("\"", "\"\"")}\"" : field).ToArray()));
             sb.Append("\r\n");
         }
         return "data:text/csv;base64," + Convert.ToBase64String(Encoding.UTF8.GetBytes(sb.ToString()));
