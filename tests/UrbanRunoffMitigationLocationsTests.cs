@@ -9,7 +9,7 @@ public class UrbanRunoffMitigationLocationsTests : BunitContext
         {"attributes":{"Street_Add":"100 MAIN ST","LID_Type":"Bioretention"}},{"attributes":{"Street_Add":"100 MAIN ST","LID_Type":"Cistern"}}]}
         """;
 
-    private string features = Locations;
+    private string? features = Locations;
 
     private readonly TestHandler handler;
 
@@ -17,7 +17,7 @@ public class UrbanRunoffMitigationLocationsTests : BunitContext
 
     public UrbanRunoffMitigationLocationsTests()
     {
-        handler = new(request => request.RequestUri!.Host == "site.test" ? "t0k3n" : features);
+        handler = new(request => request.RequestUri!.Host == "site.test" ? "t0k3n" : features ?? throw new HttpRequestException("unreachable"));
         Services.AddTestClients(handler, "ArcGIS");
         cut = Render<UrbanRunoffMitigationLocations>();
         cut.WaitForState(() => cut.Instance.AccessToken != null);
@@ -52,13 +52,16 @@ public class UrbanRunoffMitigationLocationsTests : BunitContext
         Assert.Equal([""], Rows());
     }
 
-    [Fact]
-    public void AnErrorAnswerClearsTheList()
+    [Theory]
+    [InlineData("""{"error":{"code":498,"message":"Invalid token.","details":[]}}""")]
+    [InlineData("<html>Service unavailable</html>")]
+    [InlineData(null)]
+    public void AnErrorAnswerClearsTheList(string? answer)
     {
         cut.Find("input").Change("100 Main");
         cut.WaitForAssertion(() => Assert.Equal(2, Rows().Length));
 
-        features = """{"error":{"code":498,"message":"Invalid token.","details":[]}}""";
+        features = answer;
         cut.Find("#q-button").Click();
 
         cut.WaitForAssertion(() => Assert.Equal([""], Rows()));

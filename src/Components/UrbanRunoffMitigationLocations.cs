@@ -57,21 +57,28 @@ namespace Blazor.Components
                 string safeAddress = Uri.EscapeDataString(Address.Replace("'", "''"));
                 string query = $"ORGANIZATION_ID/arcgis/rest/services/PrivatelyOwnedUrbanRunoffMitigationBMPs/FeatureServer/0/query?where=Street_Add+LIKE+%27{safeAddress}%25%27&resultType=none&outFields=Street_Add%2CLID_Type&returnGeometry=false&f=pjson&token={AccessToken}";
 
-                HttpResponseMessage response = await ClientArcGIS.GetAsync(query);
-
-
-                if (response.IsSuccessStatusCode)
+                try
                 {
-                    await response.Content.ReadAsStringAsync();
-                    EsiResult? esiresult = await response.Content.ReadFromJsonAsync<EsiResult>();
+                    HttpResponseMessage response = await ClientArcGIS.GetAsync(query);
 
-                    if ((esiresult?.Features != null) && (esiresult.Features.Any()))
+
+                    if (response.IsSuccessStatusCode)
                     {
-                        Results = esiresult.Features.Select(item => item.Attributes);
+                        await response.Content.ReadAsStringAsync();
+                        EsiResult? esiresult = await response.Content.ReadFromJsonAsync<EsiResult>();
+
+                        if ((esiresult?.Features != null) && (esiresult.Features.Any()))
+                        {
+                            Results = esiresult.Features.Select(item => item.Attributes);
+                        }
+                        else { Results = null; }
                     }
                     else { Results = null; }
                 }
-                else { Results = null; }
+                catch (Exception ex) when (ex is HttpRequestException || ex is System.Text.Json.JsonException)
+                {
+                    Results = null;
+                }
             }
 
 
