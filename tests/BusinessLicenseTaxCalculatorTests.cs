@@ -52,6 +52,7 @@ public class BusinessLicenseTaxCalculatorTests : BunitContext
         Pick(1);
         Answer("firstYearRadio", "true");
         cut.Find("input[type=date]").Change($"{DateTime.Today.Year}-02-01");
+        cut.Find("input[type=date]").Change("");
         Type("gross", "100000");
 
         var results = Results();

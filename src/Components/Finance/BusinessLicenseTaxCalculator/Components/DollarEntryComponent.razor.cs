@@ -54,7 +54,7 @@ namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator
 
         async Task StartingDateChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
         {
-            DateTime date = Convert.ToDateTime(e.Value);
+            DateTime.TryParse(Convert.ToString(e.Value), out DateTime date);
 
             if (Data.MinDate <= date && date <= Data.MaxDate)
             {
