@@ -8,7 +8,7 @@ public class MaximumAllowableRentsComponentTests : BunitContext
 {
     private const string Package = """
         {"success":true,"result":{"count":1,"results":[{"id":"265721f6-12ee-4001-9657-452ddfecaf96","resources":[
-        {"id":"5eba0f36-ed1c-417b-a83a-29f050507ff6","last_modified":"2026-11-28T12:00:00"},
+        {"id":"5eba0f36-ed1c-417b-a83a-29f050507ff6","last_modified":"2026-11-28T12:00:00"},{"id":"a1afb282-5c0c-4f03-b073-207e32a4c3e5","last_modified":null},
         {"id":"c11d1f4e-17c6-4150-a543-f57ba6f2f76e","last_modified":"2026-11-30T12:00:00"}]}]}}
         """;
 

@@ -81,7 +81,7 @@ namespace Blazor.Components.RentControl
                             var resourcesArray = resultArray[0]["resources"].AsArray();
                             if (resourcesArray != null && resourcesArray.Count > 0)
                             {
-                                var resourceDates = resourcesArray.Select(item => item["last_modified"].GetValue<DateTime>()).ToList();
+                                var resourceDates = resourcesArray.Select(item => item["last_modified"]?.GetValue<DateTime?>()).ToList();
                                 return resourceDates.Max();
                             }
                         }
