@@ -14,7 +14,7 @@ public partial class MainComponent
     /// Event handler for Calculate Button.
     /// </summary>
     /// <returns></returns>
-    private async System.Threading.Tasks.Task Calculate()
+    private async Task Calculate()
     {
         int renewalMinimumTax = 75;
 
@@ -76,5 +76,5 @@ public partial class MainComponent
     /// </summary>
     /// <param name="data"></param>
     /// <returns></returns>
-    private async System.Threading.Tasks.Task DataChanged(Data data) => this.data = data;
+    private async Task DataChanged(Data data) => this.data = data;
 }

@@ -6,7 +6,7 @@ public partial class MainComponent
     /// Event handler for Reset Button.
     /// </summary>
     /// <returns></returns>
-    private async System.Threading.Tasks.Task Reset()
+    private async Task Reset()
     {
         this.data = new()
         {

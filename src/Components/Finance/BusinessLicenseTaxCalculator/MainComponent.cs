@@ -1,4 +1,3 @@
-using Blazor.Components.Finance.BusinessLicenseTaxCalculator;
 using Microsoft.AspNetCore.Components;
 
 namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator;

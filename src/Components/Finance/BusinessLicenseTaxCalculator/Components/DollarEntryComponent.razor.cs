@@ -10,7 +10,7 @@ namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator
         [Parameter]
         public EventCallback<MainComponent.Data> DataChanged { get; set; }
 
-        async Task FirstYearChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
+        async Task FirstYearChanged(ChangeEventArgs e)
         {
             Data.Input.FirstYear = Convert.ToBoolean(e.Value);
 
@@ -31,7 +31,7 @@ namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator
             await DataChanged.InvokeAsync(Data);
         }
 
-        async Task GrossChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
+        async Task GrossChanged(ChangeEventArgs e)
         {
             if (decimal.TryParse(Convert.ToString(e.Value), out decimal value))
             {
@@ -45,14 +45,14 @@ namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator
             await DataChanged.InvokeAsync(Data);
         }
 
-        async Task SbeChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
+        async Task SbeChanged(ChangeEventArgs e)
         {
             Data.Input.SmallBusinessExemption = Convert.ToBoolean(e.Value);
 
             await DataChanged.InvokeAsync(Data);
         }
 
-        async Task StartingDateChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
+        async Task StartingDateChanged(ChangeEventArgs e)
         {
             DateTime.TryParse(Convert.ToString(e.Value), out DateTime date);
 

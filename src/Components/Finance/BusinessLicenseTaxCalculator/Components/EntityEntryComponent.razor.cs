@@ -10,7 +10,7 @@ namespace Blazor.Components.Finance.BusinessLicenseTaxCalculator
         [Parameter]
         public EventCallback<MainComponent.Data> DataChanged { get; set; }
 
-        async Task EntitiesChanged(Microsoft.AspNetCore.Components.ChangeEventArgs e)
+        async Task EntitiesChanged(ChangeEventArgs e)
         {
             if (decimal.TryParse(Convert.ToString(e.Value), out decimal value))
             {

@@ -32,8 +32,8 @@ public partial class RateGroupsComponent : ComponentBase
                     __builder.OpenElement(9, "input");
                     __builder.AddAttribute(10, "type", "radio");
                     __builder.AddAttribute(11, "name", "groupNumber");
-                    __builder.AddAttribute(12, "value", (object?)item.Number);
-                    __builder.AddAttribute(13, "onchange", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.ChangeEventArgs>(this, new System.Func<Microsoft.AspNetCore.Components.ChangeEventArgs, System.Threading.Tasks.Task>(RateGroupChanged)));
+                    __builder.AddAttribute(12, "value", item.Number);
+                    __builder.AddAttribute(13, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, RateGroupChanged));
                     __builder.CloseElement();
                     __builder.AddMarkupContent(14, "\r\n                            ");
                     __builder.OpenElement(15, "strong");

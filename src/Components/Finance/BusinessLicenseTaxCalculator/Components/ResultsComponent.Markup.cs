@@ -15,7 +15,6 @@ public partial class ResultsComponent : ComponentBase
     /// <param name="__builder"></param>
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
-        bool x;
         __builder.OpenElement(0, "div");
         __builder.AddAttribute(1, "class", "card mb-3");
         __builder.AddMarkupContent(2, "<div class=\"card-header bg-success text-white\"><label>Results</label></div>\r\n    ");
@@ -69,12 +68,7 @@ public partial class ResultsComponent : ComponentBase
                     __builder.OpenElement(27, "strong");
                     __builder.AddContent(28, ((decimal)Data.Result.EstimatedTotal).ToString("C"));
                     __builder.CloseElement();
-                    x = Data.Result.Maximum != null;
-                    if (x)
-                    {
-                        x = Data.Result.EstimatedTotal == Data.Result.Maximum;
-                    }
-                    if (x)
+                    if (Data.Result.Maximum != null && Data.Result.EstimatedTotal == Data.Result.Maximum)
                     {
                         __builder.OpenElement(29, "div");
                         __builder.OpenElement(30, "small");
