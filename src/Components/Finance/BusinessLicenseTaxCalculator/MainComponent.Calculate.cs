@@ -56,7 +56,7 @@ public partial class MainComponent
                     this.data.Result = new() { EstimatedTotal = this.data.Input.SelectedRateGroup.Rate * this.data.Input.Entities };
                     break;
                 case GroupType.Flat:
-                    this.data.Result = new() { EstimatedTotal = 50M };
+                    this.data.Result = new() { EstimatedTotal = this.data.Input.SelectedRateGroup.Rate };
                     break;
             }
         }
