@@ -64,12 +64,11 @@ namespace Blazor.Components
 
                     if (response.IsSuccessStatusCode)
                     {
-                        await response.Content.ReadAsStringAsync();
-                        EsiResult? esiresult = await response.Content.ReadFromJsonAsync<EsiResult>();
+                        EsriResult? esriResult = await response.Content.ReadFromJsonAsync<EsriResult>();
 
-                        if ((esiresult?.Features != null) && (esiresult.Features.Any()))
+                        if ((esriResult?.Features != null) && (esriResult.Features.Any()))
                         {
-                            Results = esiresult.Features.Select(item => item.Attributes);
+                            Results = esriResult.Features.Select(item => item.Attributes);
                         }
                         else { Results = null; }
                     }
@@ -168,7 +167,7 @@ namespace Blazor.Components
             public string? LID_Type { get; set; }
         }
 
-        public class EsiResult
+        public class EsriResult
         {
             public string? ObjectIdFieldName { get; set; }
             public UniqueIdField? UniqueIdField { get; set; }
