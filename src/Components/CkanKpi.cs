@@ -386,7 +386,7 @@ namespace Blazor.Components
                 if (response.IsSuccessStatusCode)
                 {
                     dynamic data = await response.Content.ReadAsAsync<object>();
-                    result = data.result.ToObject<JObject>() as JObject;
+                    result = data.result.ToObject<JObject>();
                 }
                 return result;
             }
@@ -405,7 +405,7 @@ namespace Blazor.Components
                 if (response.IsSuccessStatusCode)
                 {
                     dynamic data = await response.Content.ReadAsAsync<object>();
-                    records = data.result.records.ToObject<JArray>() as JArray;
+                    records = data.result.records.ToObject<JArray>();
                 }
                 if (records?.Count > 0)
                 {
